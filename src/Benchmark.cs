@@ -176,20 +176,20 @@ namespace ObmeRex.SolidWorks
             solidworksRegistryInit();
             try
             {
-                sldWorks = (SldWorks)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("AFBEC3B2-B1A6-4908-B608-D97D2AAB5498")));
+                sldWorks = new SldWorks();
             }
             catch
             {
                 WriteLog("exception while starting Solidworks");
             }
-            // This retries with no limit and no delay until the COM server starts, so a machine
+            // This retries with no limit and no delay until SolidWorks starts, so a machine
             // that cannot start it will loop here forever.
             while (sldWorks == null)
             {
                 WriteLog("Starting SolidWorks failed, trying again");
                 try
                 {
-                    sldWorks = (SldWorks)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("AFBEC3B2-B1A6-4908-B608-D97D2AAB5498")));
+                    sldWorks = new SldWorks();
                 }
                 catch
                 {
@@ -293,7 +293,8 @@ namespace ObmeRex.SolidWorks
 
             // The COM reference is released before waiting, so the process is not kept alive by
             // this client.
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(sldWorks);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(sldWorks))
+                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(sldWorks);
             sldWorks = null;
             modelDoc = null;
 
@@ -714,8 +715,7 @@ namespace ObmeRex.SolidWorks
                             if (!success)
                             {
                                 WriteLog("Ignoring bad model:" + Path.GetFileName(m.modelPath));
-                                // On a failed open the counter is not advanced, so later results
-                                // shift one slot earlier.
+                                gpuTestCounter++;
                                 continue;
                             }
                             initializedRun = true;
@@ -752,12 +752,13 @@ namespace ObmeRex.SolidWorks
                         // Launch SolidWorks for drawing test case
                         Initialize(true);
                         bool success = InitializeRun(m, true);
+                        initializedRun = false;
                         if (!success)
                         {
                             WriteLog("Ignoring bad drawing model:" + Path.GetFileName(m.modelPath));
+                            gpuTestCounter++;
                             continue;
                         }
-                        initializedRun = false;
                         m.valid = true;
                     }
                     WriteLog("Running GPU test " + fsaaStr + " Start " + t.name);
@@ -1729,7 +1730,7 @@ namespace ObmeRex.SolidWorks
             string logFilePath = CommandLine["log"];
             // The log folder, defaulting to the working folder, also becomes the results directory
             // for temp files and copied solver files.
-            if (logFilePath == null) logFilePath = "RunLog.txt";
+            if (logFilePath == null) logFilePath = Path.GetFullPath("RunLog.txt");
             System.IO.Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
             runLog = new StreamWriter(logFilePath);
             runLog.AutoFlush = true;
@@ -1739,7 +1740,7 @@ namespace ObmeRex.SolidWorks
             Benchmark app = new Benchmark();
             app.resultsDirectory = Path.GetDirectoryName(logFilePath);
             string scoreFilePath = CommandLine["s"];
-            if (scoreFilePath == null) scoreFilePath = "Score.txt";
+            if (scoreFilePath == null) scoreFilePath = Path.GetFullPath("Score.txt");
             WriteLog("Starting Test");
 
             string modelList = CommandLine["l"];

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace ObmeRex.SolidWorks
+{
+    /// <summary>
+    /// The models of the model list, in their order.
+    /// </summary>
+    public class Models : List<ModelBench>
+    {
+        public void add(ModelBench m) => Add(m);
+    }
+}
