@@ -255,7 +255,7 @@ namespace ObmeRex.SolidWorks
             // this step always costs at least one second.
             while (windowGood == false && windowAttemptCount < 10)
             {
-                Process[] localAll = Process.GetProcesses();
+                Process[] localAll = Process.GetProcessesByName("sldworks");
                 foreach (Process thisOne in localAll)
                 {
                     // Only the first matching process is used; with several SolidWorks instances

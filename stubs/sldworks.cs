@@ -100,9 +100,11 @@ namespace SolidWorks.Interop.sldworks
             activeDoc = null;
         }
 
+        // Ends the application process and waits until it is gone.
         public void ExitApp()
         {
             application.StandardInput.Close();
+            application.WaitForExit();
         }
 
         // The simulation add-in is there only when its file is.

@@ -1,0 +1,31 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace ObmeRex.SolidWorks.Tests
+{
+    public class CpuTests
+    {
+        [Fact]
+        public void CpuTestsRunOnPartsAndSkipWhatAModelCannotOrMayNotRun()
+        {
+            BenchmarkRun run = new BenchmarkRun();
+            run.Part("gear.sldprt", "Gear", "Hub");
+            run.Part("shell.sldprt");
+            run.Part("skipped.sldprt", "Body1");
+            string[] flags = { "BOOLADD,YES", "MASSPROP,YES", "SIMULATE,YES" };
+            run.Start(new[] { "ADDRUN,CPUTESS", "ADDRUN,CPUCONVERT", "ADDRUN,CPUBOOLADD", "ADDRUN,CPUMASSPROP", "ADDRUN,CPUSIMULATE", "gear.sldprt" }
+                .Concat(flags).Concat(new[] { "shell.sldprt" }).Concat(flags).Concat(new[] { "skipped.sldprt", "CPU,NO" }));
+
+            Assert.Equal(0, run.ExitCode);
+            foreach (string name in new[] { "CPU Rebuild", "CPU Convert", "CPU Boolean Addition", "CPU Mass Properties", "CPU Simulate" })
+                run.AssertRan("gear.sldprt", name);
+            Assert.Equal("gear.sldprtsimulate.jpg", (string)run.Case("gear.sldprt", "CPU Simulate").Element("GrabName"));
+            string report = File.ReadAllText(Path.Combine(run.Folder, "logs", "gear-Static 1-BenchMark-Solver.txt"));
+            Assert.Contains("Body: Hub", report);
+            Assert.False(File.Exists(Path.Combine(run.Folder, "logs", "temp.STEP")));
+            Assert.Equal(new[] { "ModelLoad", "CPU Rebuild", "CPU Convert", "CPU Mass Properties", "CPU Simulate" }, run.Cases("shell.sldprt").Select(c => (string)c.Attribute("TestType")));
+            Assert.Empty(run.Cases("skipped.sldprt"));
+        }
+    }
+}
