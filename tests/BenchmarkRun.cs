@@ -20,9 +20,11 @@ namespace ObmeRex.SolidWorks.Tests
         public static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../bin"));
         static readonly string Root = Path.Combine(Path.GetTempPath(), "benchmark-tests");
 
-        // The runs and the tests share a machine registry of their own.
+        // The runs and the tests share a machine registry of their own; an earlier test run's files go.
         static BenchmarkRun()
         {
+            if (Directory.Exists(Root))
+                Directory.Delete(Root, true);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
         }
 
