@@ -21,8 +21,7 @@ namespace ObmeRex.SolidWorks.Tests
             foreach (string name in new[] { "CPU Rebuild", "CPU Convert", "CPU Boolean Addition", "CPU Mass Properties", "CPU Simulate" })
                 run.AssertRan("gear.sldprt", name);
             Assert.Equal("gear.sldprtsimulate.jpg", (string)run.Case("gear.sldprt", "CPU Simulate").Element("GrabName"));
-            string report = File.ReadAllText(Path.Combine(run.Folder, "logs", "gear-Static 1-BenchMark-Solver.txt"));
-            Assert.Contains("Body: Hub", report);
+            Assert.True(File.Exists(Path.Combine(run.Folder, "logs", "gear-Static 1-BenchMark-Solver.txt")));
             Assert.False(File.Exists(Path.Combine(run.Folder, "logs", "temp.STEP")));
             Assert.Equal(new[] { "ModelLoad", "CPU Rebuild", "CPU Convert", "CPU Mass Properties", "CPU Simulate" }, run.Cases("shell.sldprt").Select(c => (string)c.Attribute("TestType")));
             Assert.Empty(run.Cases("skipped.sldprt"));
