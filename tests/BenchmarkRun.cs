@@ -46,15 +46,18 @@ namespace ObmeRex.SolidWorks.Tests
             Write(name, new[] { "SolidWorks stand-in part", "configuration BenchMark" }.Concat(bodies.Select(b => "body " + b)).Concat(new[] { "study Static 1" }).ToArray());
         }
 
-        // Starts the program on the model list, if any, and waits for it; options default to -installDir.
+        // Starts the program on the model list, or with no options without one, and waits for it;
+        // options default to -installDir.
         public BenchmarkRun Start(IEnumerable<string> list, string options = null, Action whileRunning = null)
         {
             Directory.CreateDirectory(Folder);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "Benchmark.exe") + "\"");
             if (list != null)
+            {
                 Write("list.txt", list.ToArray());
-            string models = Uri.UnescapeDataString(new Uri(Bin + "/").MakeRelativeUri(new Uri(Path.Combine(Folder, "models"))).ToString());
-            ProcessStartInfo start = new ProcessStartInfo("mono");
-            start.Arguments = "\"" + Path.Combine(Bin, "Benchmark.exe") + "\" " + (list != null ? "-l models/list.txt" : "") + " -d \"" + models + "\" -g grabs -s \"" + Folder + "/Score.xml\" -log \"" + Folder + "/logs/RunLog.txt\" -f 10 " + (options ?? "-installDir \"" + Bin + "/SOLIDWORKS\"");
+                string models = Uri.UnescapeDataString(new Uri(Bin + "/").MakeRelativeUri(new Uri(Path.Combine(Folder, "models"))).ToString());
+                start.Arguments += " -l models/list.txt -d \"" + models + "\" -g grabs -s \"" + Folder + "/Score.xml\" -log \"" + Folder + "/logs/RunLog.txt\" -f 10 " + (options ?? "-installDir \"" + Bin + "/SOLIDWORKS\"");
+            }
             start.WorkingDirectory = Folder;
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;

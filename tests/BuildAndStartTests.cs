@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -24,12 +25,13 @@ namespace ObmeRex.SolidWorks.Tests
         }
 
         [Fact]
-        public void StartWithoutModelListEndsWithMustSetModelList()
+        public void StartWithoutModelListLogsToTheWorkingFolderAndEndsWithMustSetModelList()
         {
             BenchmarkRun run = new BenchmarkRun().Start(null);
 
             Assert.NotEqual(0, run.ExitCode);
             Assert.Contains("must set model list", run.Output);
+            Assert.Contains("Starting Test", File.ReadAllText(Path.Combine(run.Folder, "RunLog.txt")));
         }
     }
 }
