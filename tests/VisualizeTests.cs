@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -96,14 +97,15 @@ namespace ObmeRex.SolidWorks.Tests
             Assert.Equal("1", Pipeline(values));
         }
 
-        // The value as the process has last written it to its registry store.
+        // The value as the process has last written it to its registry store; null while the store is
+        // absent or being written.
         static string Pipeline(string values)
         {
             try
             {
                 return XDocument.Load(values).Root.Elements("value").Single(v => (string)v.Attribute("name") == "Use Performance Pipeline 2024").Value;
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is System.Xml.XmlException)
             {
                 return null;
             }
