@@ -65,14 +65,14 @@ namespace ObmeRex.SolidWorks
         // search for the installation folder of the Solidworks product based on the appName
         public string searchRegistryForInstallLocation(string appName)
         {
-            RegistryKey ik = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData");
+            using RegistryKey ik = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData");
 
             String[] secondLevelKeys = ik.GetSubKeyNames();
 
             foreach (string secondLevelKeyName in secondLevelKeys)
             {
                 var productsKeyName = secondLevelKeyName + @"\Products";
-                RegistryKey pk = ik.OpenSubKey(productsKeyName);
+                using RegistryKey pk = ik.OpenSubKey(productsKeyName);
                 if (pk == null)
                 {
                     continue;
@@ -182,11 +182,13 @@ namespace ObmeRex.SolidWorks
             {
                 WriteLog("exception while starting Solidworks");
             }
-            // This retries with no limit and no delay until SolidWorks starts, so a machine
-            // that cannot start it will loop here forever.
-            while (sldWorks == null)
+            // This retries once a second, at most 10 times, and then ends the benchmark.
+            int startAttemptCount = 0;
+            while (sldWorks == null && startAttemptCount < 10)
             {
                 WriteLog("Starting SolidWorks failed, trying again");
+                Thread.Sleep(1000);
+                startAttemptCount++;
                 try
                 {
                     sldWorks = new SldWorks();
@@ -195,6 +197,11 @@ namespace ObmeRex.SolidWorks
                 {
                     WriteLog("exception while starting Solidworks");
                 }
+            }
+            if (sldWorks == null)
+            {
+                WriteLog("SolidWorks could not be started! Ending benchmark...");
+                throw new Exception("SolidWorks could not be started! Ending benchmark...");
             }
 
             WriteLog("Starting SolidWorks - sucessfully started");
@@ -864,8 +871,7 @@ namespace ObmeRex.SolidWorks
             {
                 start.Arguments = "-nogpu";
                 // With UseShellExecute false, the renderer inherits this process's environment.
-                // The variable is set here for CPU runs and cleared only when a result image is
-                // found.
+                // The variable is set here for CPU runs and cleared once the renderer has run.
                 Environment.SetEnvironmentVariable("CUDA_VISIBLE_DEVICES", "8,-1");
             }
             else if (hybrid)
@@ -901,6 +907,13 @@ namespace ObmeRex.SolidWorks
                 // Benchmark does not exit on failed model load, but instead sets all tests to 0 and continues to write .xml
                 return;
             }
+            finally
+            {
+                if (cpu)
+                {
+                    Environment.SetEnvironmentVariable("CUDA_VISIBLE_DEVICES", "");
+                }
+            }
             sw.Stop();
 
             if (!File.Exists(imageName))
@@ -910,10 +923,6 @@ namespace ObmeRex.SolidWorks
             }
             else
             {
-                if (cpu)
-                {
-                    Environment.SetEnvironmentVariable("CUDA_VISIBLE_DEVICES", "");
-                }
                 resultOut = sw.Elapsed.TotalSeconds;
             }
         }
@@ -1222,6 +1231,12 @@ namespace ObmeRex.SolidWorks
             // The model must already contain a study at index 0 with a mesh; otherwise this run
             // stores 0.
             swStudy = swStudyMgr.GetStudy(0);
+            if (swStudy == null)
+            {
+                WriteLog("No study");
+                resultOut = 0;
+                return;
+            }
             WriteLog("Name of study: " + swStudy.Name);
 
             // Cast Mesh
@@ -1642,7 +1657,7 @@ namespace ObmeRex.SolidWorks
                 return;
 
             file.WriteLine("  <TestCase TestType=\"" + testType + "\">");
-            file.WriteLine("     <Name>" + name + "</Name>");
+            file.WriteLine("     <Name>" + System.Security.SecurityElement.Escape(name) + "</Name>");
             file.WriteLine("     <Time>" + time + "</Time>");
             file.WriteLine("     <Weighting>" + weighting + "</Weighting>");
             // "none" marks a run with no screenshot; any other name gets the .jpg extension that
@@ -1651,7 +1666,7 @@ namespace ObmeRex.SolidWorks
             {
                 grabName += ".jpg";
             }
-            file.WriteLine("     <GrabName>" + grabName + "</GrabName>");
+            file.WriteLine("     <GrabName>" + System.Security.SecurityElement.Escape(grabName) + "</GrabName>");
             file.WriteLine("  </TestCase>");
         }
         public class StatusForm : Form
@@ -1750,6 +1765,8 @@ namespace ObmeRex.SolidWorks
             }
             string modelPath = CommandLine["d"];
             string grabPath = CommandLine["g"];
+            // Without -g the grabs go to the results directory, beside the warm-up's own grab.
+            if (grabPath == null) grabPath = app.resultsDirectory;
             int nbframe = 500;
             string nbf = CommandLine["f"];
             if (nbf == null) nbframe = 500; else nbframe = int.Parse(nbf);
@@ -1876,6 +1893,7 @@ namespace ObmeRex.SolidWorks
                         if (!success)
                         {
                             WriteLog("Ignoring bad model:" + Path.GetFileName(m.modelPath));
+                            app.Deinitialize();
                             continue;
                         }
 
@@ -1925,13 +1943,14 @@ namespace ObmeRex.SolidWorks
                                     String fName = Path.GetFileNameWithoutExtension(m.modelPath);
                                     // The solver report is copied from the model folder beside the
                                     // executable into the results folder, replacing any earlier
-                                    // copy.
+                                    // copy. A simulation that ended early wrote no report to copy.
                                     if (File.Exists(app.resultsDirectory + "\\" + fName + "-Static 1-BenchMark-Solver.txt"))
                                     {
                                         File.Delete(app.resultsDirectory + "\\" + fName + "-Static 1-BenchMark-Solver.txt");
                                     }
                                        
-                                    File.Copy(currentDirectory + "\\" + modelDirectory + "\\" + fName + "-Static 1-BenchMark-Solver.txt", app.resultsDirectory + "\\" + fName + "-Static 1-BenchMark-Solver.txt");
+                                    if (File.Exists(currentDirectory + "\\" + modelDirectory + "\\" + fName + "-Static 1-BenchMark-Solver.txt"))
+                                        File.Copy(currentDirectory + "\\" + modelDirectory + "\\" + fName + "-Static 1-BenchMark-Solver.txt", app.resultsDirectory + "\\" + fName + "-Static 1-BenchMark-Solver.txt");
                                 }
                             }
                             testCounter++;

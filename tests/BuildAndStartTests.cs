@@ -11,15 +11,15 @@ namespace ObmeRex.SolidWorks.Tests
         {
             BenchmarkRun run = new BenchmarkRun();
             run.Part("a.sldprt", "Body1");
-            run.Part("b.sldprt", "Body1");
-            run.Start(new[] { "ADDRUN,SH", "a.sldprt", "missing.sldprt", "b.sldprt" });
+            run.Part("b&c.sldprt", "Body1");
+            run.Start(new[] { "ADDRUN,SH", "a.sldprt", "missing.sldprt", "b&c.sldprt" });
 
             Assert.Equal(0, run.ExitCode);
             Assert.Contains(@"Opening model: ..\SWModels\TeapotOIT\teapot.sldprt", run.Log);
             Assert.DoesNotContain("Ignoring bad model Teapot OIT", run.Log);
             Assert.Contains("Ending Test", run.Log);
             Assert.NotNull(run.Case("a.sldprt", "ModelLoad"));
-            Assert.NotNull(run.Case("b.sldprt", "ModelLoad"));
+            Assert.NotNull(run.Case("b&c.sldprt", "ModelLoad"));
             Assert.Empty(run.Cases("missing.sldprt"));
             Assert.Contains("File not found", run.Log);
         }
