@@ -1499,11 +1499,11 @@ namespace ObmeRex.SolidWorks
 
                         // Store the video test
                         if (t.CPUrender || t.CPUrebuild || t.CPUsimulate|| t.CPUconvert || t.CPUbooleanAdd ||t.CPUmassProp)
-                            listRunsCPU.add(t);
+                            listRunsCPU.Add(t);
                         else if (gpuTest)
-                            listRunsGPU.add(t);
+                            listRunsGPU.Add(t);
                         else
-                            listRunsGPGPU.add(t);
+                            listRunsGPGPU.Add(t);
                         continue;
                     }
                     else
@@ -1595,7 +1595,7 @@ namespace ObmeRex.SolidWorks
                         // directly.
                         newModel.grabPath = grabPath + "\\";
 
-                        listModels.add(newModel);
+                        listModels.Add(newModel);
                         newModel.valid = false;
                         // Command-line opt-outs are applied when the model is created. The later
                         // per-model lines respect them too.

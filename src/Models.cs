@@ -7,6 +7,5 @@ namespace ObmeRex.SolidWorks
     /// </summary>
     public class Models : List<ModelBench>
     {
-        public void add(ModelBench m) => Add(m);
     }
 }

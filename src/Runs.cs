@@ -7,6 +7,5 @@ namespace ObmeRex.SolidWorks
     /// </summary>
     public class Runs : List<TestRun>
     {
-        public void add(TestRun t) => Add(t);
     }
 }
