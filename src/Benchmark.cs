@@ -929,10 +929,9 @@ namespace ObmeRex.SolidWorks
 
         public void RunCPUrebuild(SynchronizationContext context, ModelBench m, ref double resultOut, ref string grabNameOut)
         {
-            // Display mode 4 is the shaded mode named in the trailing comment. The CPU tests all
-            // start from the same shaded, non-RealView dimetric view so that screenshots are
-            // comparable.
-            modelView.DisplayMode = 4; //swViewDisplayMode_e.swViewDisplayMode_Shaded
+            // The CPU tests all start from the same shaded, non-RealView dimetric view so that
+            // screenshots are comparable.
+            modelView.DisplayMode = (int)swViewDisplayMode_e.swViewDisplayMode_Shaded;
             modelDoc.Extension.ViewDisplayRealView = false;
             // Disable shadows and ambient occlusion when running with realview disabled
             this.sldWorks.SetUserPreferenceToggle(131, false);
@@ -972,7 +971,7 @@ namespace ObmeRex.SolidWorks
 
         public void RunBooleanAddCPU(SynchronizationContext context, ModelBench m, ref double resultOut, ref string grabNameOut)
         {
-            modelView.DisplayMode = 4; //swViewDisplayMode_e.swViewDisplayMode_Shaded
+            modelView.DisplayMode = (int)swViewDisplayMode_e.swViewDisplayMode_Shaded;
             modelDoc.Extension.ViewDisplayRealView = false;
             this.sldWorks.SetUserPreferenceToggle(131, false);
             this.sldWorks.SetUserPreferenceToggle(485, false);
@@ -1063,7 +1062,7 @@ namespace ObmeRex.SolidWorks
 
         public void RunCPUMassProperties(SynchronizationContext context, ModelBench m, ref double resultOut, ref string grabNameOut)
         {
-            modelView.DisplayMode = 4; //swViewDisplayMode_e.swViewDisplayMode_Shaded
+            modelView.DisplayMode = (int)swViewDisplayMode_e.swViewDisplayMode_Shaded;
             modelDoc.Extension.ViewDisplayRealView = false;
             this.sldWorks.SetUserPreferenceToggle(131, false);
             this.sldWorks.SetUserPreferenceToggle(485, false);
@@ -1104,7 +1103,7 @@ namespace ObmeRex.SolidWorks
         }
         public void RunCPUconvert(ref Benchmark app, SynchronizationContext context, ModelBench m, ref double resultOut, ref string grabNameOut)
         {
-            modelView.DisplayMode = 4; //swViewDisplayMode_e.swViewDisplayMode_Shaded
+            modelView.DisplayMode = (int)swViewDisplayMode_e.swViewDisplayMode_Shaded;
             modelDoc.Extension.ViewDisplayRealView = false;
             this.sldWorks.SetUserPreferenceToggle(131, false);
             this.sldWorks.SetUserPreferenceToggle(485, false);
@@ -1639,7 +1638,7 @@ namespace ObmeRex.SolidWorks
             app.ShadowsInShadedMode = true;
             double resultOut = 0;
             string grabNameOut = "";
-            app.RunGPU(m, 4, "TeapotOIT_test", false, false, ref resultOut, ref grabNameOut);
+            app.RunGPU(m, (int)DisplayMode.Shaded, "TeapotOIT_test", false, false, ref resultOut, ref grabNameOut);
         }
 
         private static void setBoost(bool boostMode)

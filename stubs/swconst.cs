@@ -33,7 +33,7 @@ namespace SolidWorks.Interop.swconst
         swWindowNormal
     }
 
-    // Agrees with the project's DisplayMode enum and with the literal 4 used for shaded.
+    // Agrees with the project's DisplayMode enum, whose values the display tests pass as they are.
     public enum swViewDisplayMode_e
     {
         swViewDisplayMode_Shaded = 4
