@@ -771,12 +771,12 @@ namespace ObmeRex.SolidWorks
                     WriteLog("Running GPU test " + fsaaStr + " Start " + t.name);
                     // The arrays are sized lazily, on first use, with one row per iteration and
                     // one slot per GPU test.
-                    if (m.fpsResultGPU == null)
-                        m.fpsResultGPU = new double[nbIteration][];
+                    if (m.timeResultGPU == null)
+                        m.timeResultGPU = new double[nbIteration][];
                     if (m.GPUgrabNames == null)
                         m.GPUgrabNames = new string[listRunsGPU.Count];
-                    if (m.fpsResultGPU[iteration] == null)
-                        m.fpsResultGPU[iteration] = new double[listRunsGPU.Count];
+                    if (m.timeResultGPU[iteration] == null)
+                        m.timeResultGPU[iteration] = new double[listRunsGPU.Count];
 
                     // The result and grab-name arrays are filled by reference at index
                     // gpuTestCounter, which has to stay in step with the position of t in
@@ -784,7 +784,7 @@ namespace ObmeRex.SolidWorks
                     // counter. If it did not, later results would land in the wrong column, and
                     // the results writer, which walks listRunsGPU in the same order, would
                     // mislabel them.
-                    RunGPU(m, (int)t.dm, t.name, true, t.Drawing, ref m.fpsResultGPU[iteration][gpuTestCounter], ref m.GPUgrabNames[gpuTestCounter]);
+                    RunGPU(m, (int)t.dm, t.name, true, t.Drawing, ref m.timeResultGPU[iteration][gpuTestCounter], ref m.GPUgrabNames[gpuTestCounter]);
                     gpuTestCounter++;
                     WriteLog("Running GPU test " + fsaaStr + " End " + t.name);
                 }
@@ -2050,7 +2050,7 @@ namespace ObmeRex.SolidWorks
                     }
                     if (listRunsGPU.Count > 0)
                     {
-                        if (m.fpsResultGPU != null)
+                        if (m.timeResultGPU != null)
                         {
                             int gpuTestCounter = 0;
                             foreach (TestRun t in listRunsGPU)
@@ -2064,7 +2064,7 @@ namespace ObmeRex.SolidWorks
                                 }
                                 // Only iteration 0 is written to the XML. Results from later
                                 // iterations are collected but never reported here.
-                                outputTestResult(file, t.name, Path.GetFileName(m.modelPath), m.fpsResultGPU[0][gpuTestCounter], 1.0, m.GPUgrabNames[gpuTestCounter]);
+                                outputTestResult(file, t.name, Path.GetFileName(m.modelPath), m.timeResultGPU[0][gpuTestCounter], 1.0, m.GPUgrabNames[gpuTestCounter]);
                                 gpuTestCounter++;
                             }
                         }

@@ -30,7 +30,7 @@ namespace ObmeRex.SolidWorks
         public int modelModeTransitionCount;
 
         /// <summary>Results per iteration, one slot per test in the order of its run list.</summary>
-        public double[][] fpsResultGPU;
+        public double[][] timeResultGPU;
         public double[][] timeResultCPU;
         public double[][] timeResultGPGPU;
         public string[] GPUgrabNames;
