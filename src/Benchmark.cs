@@ -355,8 +355,6 @@ namespace ObmeRex.SolidWorks
                     modelDoc = null;
                 }
 
-                string arch = String.Empty;
-
                 if (!File.Exists(fileName))
                 {
                     WriteLog("File not found : " + fileName);
@@ -984,7 +982,6 @@ namespace ObmeRex.SolidWorks
 
             context.Send(delegate { BenchStatusForm.StatusWriteLine(String.Format("Running Test: CPU Boolean #{0}...", ++BooleanCPURunCount)); }, null);
 
-            ModelDocExtension docExtension = modelDoc.Extension;
             SelectionMgr selection = (SelectionMgr)modelDoc.SelectionManager;
             SelectData selectData = selection.CreateSelectData();
             FeatureManager featureMgr = modelDoc.FeatureManager;
@@ -1573,14 +1570,14 @@ namespace ObmeRex.SolidWorks
                     if (n == 2 && list[0] == "MASSPROP")
                     {
                         if (list[1] == "YES")
-                            m.enableCPUMASSPROPtest = !noCpuTest ? true : false;
+                            m.enableCPUMASSPROPtest = !noCpuTest;
                         continue;
                     }
                     else
                      if (n == 2 && list[0] == "BOOLADD")
                     {
                         if (list[1] == "YES")
-                            m.enableCPUBOOLADDtest = !noCpuTest ? true : false;
+                            m.enableCPUBOOLADDtest = !noCpuTest;
                         continue;
                     }
                     else
@@ -1772,11 +1769,11 @@ namespace ObmeRex.SolidWorks
             int rebuildCount = 20;
             string nbr = CommandLine["r"];
             if (nbr == null) rebuildCount = 20; else rebuildCount = int.Parse(nbr);
-            bool FSAA = (CommandLine["fsaa"] != null) ? true : false;
+            bool FSAA = CommandLine["fsaa"] != null;
             app.measureFsaa = FSAA;
-            bool allTests = (CommandLine["all"] != null) ? true : false;
-            bool noCpuTest = (CommandLine["nocpu"] != null) ? true : false;
-            bool noGPUtest = (CommandLine["nogpu"] != null) ? true : false;
+            bool allTests = CommandLine["all"] != null;
+            bool noCpuTest = CommandLine["nocpu"] != null;
+            bool noGPUtest = CommandLine["nogpu"] != null;
             if (CommandLine["notop"] != null)
             {
                 app.forceTop = false;
@@ -2006,21 +2003,10 @@ namespace ObmeRex.SolidWorks
                 setBoost(true);
             }
             // Write results
-            string fsaaStr = app.measureFsaa ? "with FSAA" : "without FSAA";
-
             WriteLog("Writing benchmark file");
 
             // Update the status display
             context.Send(delegate { BenchStatusForm.StatusWriteLine("Generating Benchmark Results..."); }, null);
-            string score = "";
-            if (FSAA)
-            {
-                score += " FSAA Enabled";
-            }
-            else
-            {
-                score += " FSAA Disabled";
-            }
 
             WriteLog("Writing scores");
 
