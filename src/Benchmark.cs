@@ -293,7 +293,7 @@ namespace ObmeRex.SolidWorks
 
             // The process list is taken before ExitApp, so the instance that is exiting is the one
             // awaited.
-            Process[] mw = Process.GetProcessesByName("sldworks");
+            Process[] processes = Process.GetProcessesByName("sldworks");
 
             sldWorks.CloseAllDocuments(true);
             sldWorks.ExitApp();
@@ -307,7 +307,7 @@ namespace ObmeRex.SolidWorks
 
             // This waits up to 30 seconds for the first process found. A timeout aborts the whole
             // benchmark with an exception.
-            if (!mw.First().WaitForExit(30000))
+            if (!processes.First().WaitForExit(30000))
             {
                 WriteLog("SLDWORKS.EXE did not close within 30 seconds! Ending benchmark...");
                 throw new Exception("SLDWORKS.EXE did not close within 30 seconds! Ending benchmark...");
@@ -833,10 +833,10 @@ namespace ObmeRex.SolidWorks
             // The success check uses the path grabPath + name + separator + name + ".jpg", which
             // is not tempJpg. The test counts as passed only if an image exists at that nested
             // path.
-            string[] directories = { m.grabPath, grabNameOut, Path.DirectorySeparatorChar.ToString(), grabNameOut, ".jpg" };
+            string[] imagePathParts = { m.grabPath, grabNameOut, Path.DirectorySeparatorChar.ToString(), grabNameOut, ".jpg" };
 
             // Rename the Visualize results image name
-            imageName = System.String.Concat(directories);
+            imageName = System.String.Concat(imagePathParts);
 
             // The grab name becomes "name\name", so the results XML points into the per-run
             // subfolder checked above.
